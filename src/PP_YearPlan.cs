@@ -447,9 +447,9 @@ namespace ZENLEREX.Client.PP
 			QueryCondition.Rows.Add(tmpDataRow);
 			tmpDataRow=QueryCondition.NewRow();
 			tmpDataRow["Name"] = "CheckDate";
-			// The same NewDateTime value is sent to the server and shown on the form below, so the
-			// two match only if that value does not change between reads.
-			tmpDataRow["Value"] =StaticVariable.NewDateTime.ToString();
+			// NewDateTime is read once, so the date sent to the server is the one shown on the form below.
+			string sCheckDate = StaticVariable.NewDateTime.ToString();
+			tmpDataRow["Value"] =sCheckDate;
 			QueryCondition.Rows.Add(tmpDataRow);
 			if (this.CheckOperation(this.ServerCheckOperationObjectCode, QueryCondition, out oExceptionDataSet))
 			{
@@ -457,7 +457,7 @@ namespace ZENLEREX.Client.PP
 				// displayed state follows the server result without a new query.
 				this.FindControl(this.CheckObjectCode).Text = StaticVariable.OperationUserCode;
                 this.FindControl("CheckerName").Text = StaticVariable.OperationUserName;
-                this.FindControl("CheckDate").Text = StaticVariable.NewDateTime.ToString();
+                this.FindControl("CheckDate").Text = sCheckDate;
 				this.ToolStateData();
 			}
 			else
