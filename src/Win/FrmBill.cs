@@ -290,6 +290,9 @@ namespace ZENLEREX.Win.Frm
 			return true;
 		}
 		#endregion
+		/// <summary>
+		/// 工具栏按钮按文字大小排列（设计时的ButtonSize小于按钮文字）
+		/// </summary>
 		protected override void OnLoad(EventArgs e)
 		{
 			this.toolBarBase.ButtonSize = System.Drawing.Size.Empty;
