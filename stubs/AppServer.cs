@@ -14,6 +14,7 @@ namespace ZENLEREX.Server
 		private const string DETAIL = "YearPlanDetail";
 		private const string ID = "YearPlanMainID";
 		private const string CODE = "YearPlanCode";
+		private const string NOT_STORED = "单据不存在或已被删除！";
 		private static readonly string[][] Schema = {
 			new string[] { "Company", "CompanyID", "CompanyName" },
 			new string[] { "User", "UserCode", "UserName" },
@@ -51,10 +52,10 @@ namespace ZENLEREX.Server
 			switch (sAction)
 			{
 				case "Insert":
-					foreach (DataRow oOther in oData.Tables[MAIN].Rows)
-						if (oOther[ID].ToString() == oInputTable.Rows[0][ID].ToString() || oOther[CODE].ToString() == oInputTable.Rows[0][CODE].ToString())
-							sError = "单据ID或单据号已存在，不能重复保存！";
-					if (sError == null) Store(oData, oData.Tables[MAIN].Rows.Add(), oInput);
+					if (oRow != null || oData.Tables[MAIN].Rows.Cast<DataRow>().Any(r => r[CODE].ToString() == oInputTable.Rows[0][CODE].ToString()))
+						sError = "单据ID或单据号已存在，不能重复保存！";
+					else
+						Store(oData, oData.Tables[MAIN].Rows.Add(), oInput);
 					break;
 				case "Update":
 					sError = Refusal(oRow, "修改");
@@ -69,7 +70,7 @@ namespace ZENLEREX.Server
 					}
 					break;
 				case "QueryOne":
-					if (oRow == null) return Failure("单据不存在或已被删除！", out oOutput);
+					if (oRow == null) return Failure(NOT_STORED, out oOutput);
 					oOutput = new DataSet();
 					DataTable oMain = oData.Tables[MAIN].Clone();
 					oOutput.Tables.Add(oMain);
@@ -91,7 +92,7 @@ namespace ZENLEREX.Server
 					break;
 				case "AbandonCheck":
 					if (oRow == null || oRow["Checker"].ToString() == "")
-						sError = oRow == null ? "单据不存在或已被删除！" : "单据未审核，不能弃审！";
+						sError = oRow == null ? NOT_STORED : "单据未审核，不能弃审！";
 					else
 						oRow["Checker"] = oRow["CheckDate"] = DBNull.Value;
 					break;
@@ -148,7 +149,7 @@ namespace ZENLEREX.Server
 		}
 		private static string Refusal(DataRow oRow, string sAction)
 		{
-			if (oRow == null) return "单据不存在或已被删除！";
+			if (oRow == null) return NOT_STORED;
 			return oRow["Checker"].ToString() != "" ? "单据已审核，不能" + sAction + "！" : null;
 		}
 		private static void RemoveDetail(DataSet oData, string sBillId)
