@@ -291,8 +291,7 @@ namespace ZENLEREX.Client.PP
 		/// </summary>
 		private void ToolStateData()
 		{
-			string state="";
-			state=this.FindControl(this.CheckObjectCode).Text.Trim();
+			string state=this.FindControl(this.CheckObjectCode).Text.Trim();
 			// The checker field holds either nothing or the literal text "null" when the bill is
 			// unapproved. Any other text counts as approved. The same test guards update and
 			// delete below.
@@ -562,8 +561,7 @@ namespace ZENLEREX.Client.PP
 				// A new bill gets its number at the moment it enters add mode. The year defaults
 				// to the current calendar year, not to the bill date.
 				this.GetBillIdCodeOperation();
-				DateTime dt = DateTime.Today;
-				this.FindControl("KjYear").Text = dt.Year.ToString();
+				this.FindControl("KjYear").Text = DateTime.Today.Year.ToString();
 			}
 			if (this.OperationState == 2)
 				ToolStateData();
