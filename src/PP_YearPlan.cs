@@ -439,18 +439,18 @@ namespace ZENLEREX.Client.PP
             }
 			// The conditions are copied so that the checker and date rows added here do not end up
 			// in the form's own query condition.
-			DataTable QueryCondition = this.QueryCondition.Copy();
-			DataRow tmpDataRow = QueryCondition.NewRow();
+			DataTable oCheckCondition = this.QueryCondition.Copy();
+			DataRow tmpDataRow = oCheckCondition.NewRow();
 			tmpDataRow["Name"]="Checker";
 			tmpDataRow["Value"]=StaticVariable.OperationUserCode;
-			QueryCondition.Rows.Add(tmpDataRow);
-			tmpDataRow=QueryCondition.NewRow();
+			oCheckCondition.Rows.Add(tmpDataRow);
+			tmpDataRow=oCheckCondition.NewRow();
 			tmpDataRow["Name"] = "CheckDate";
 			// NewDateTime is read once, so the date sent to the server is the one shown on the form below.
 			string sCheckDate = StaticVariable.NewDateTime.ToString();
 			tmpDataRow["Value"] =sCheckDate;
-			QueryCondition.Rows.Add(tmpDataRow);
-			if (this.CheckOperation(this.ServerCheckOperationObjectCode, QueryCondition, out oExceptionDataSet))
+			oCheckCondition.Rows.Add(tmpDataRow);
+			if (this.CheckOperation(this.ServerCheckOperationObjectCode, oCheckCondition, out oExceptionDataSet))
 			{
 				// The approval fields are filled in locally instead of reloading the bill, so the
 				// displayed state follows the server result without a new query.
@@ -474,8 +474,8 @@ namespace ZENLEREX.Client.PP
                 MessageWindow.Show("当前无可操作的单据！", StaticVariable.MessageBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
-			DataTable QueryCondition = this.QueryCondition.Copy();
-			if (this.CheckOperation(this.ServerAbandonCheckOperationObjectCode, QueryCondition, out oExceptionDataSet))
+			DataTable oCheckCondition = this.QueryCondition.Copy();
+			if (this.CheckOperation(this.ServerAbandonCheckOperationObjectCode, oCheckCondition, out oExceptionDataSet))
 			{
 				// After unapproval the fields are cleared to empty text, which ToolStateData
 				// treats as unapproved.
@@ -796,20 +796,20 @@ namespace ZENLEREX.Client.PP
         {
             if (KeyString.Trim() == "")
                 return true;
-            string EditObjectCode = "PP_YearPlan_Edit";
-            string CheckObjectCode = "PP_YearPlan_Check";
+            string EditRightCode = "PP_YearPlan_Edit";
+            string CheckRightCode = "PP_YearPlan_Check";
             switch (KeyString)
             {
                 case "AddButton":
-                    return CommonFunction.Security(EditObjectCode);
+                    return CommonFunction.Security(EditRightCode);
                 case "UpdateButton":
-                    return CommonFunction.Security(EditObjectCode);
+                    return CommonFunction.Security(EditRightCode);
                 case "DelButton":
-                    return CommonFunction.Security(EditObjectCode);
+                    return CommonFunction.Security(EditRightCode);
                 case "CheckButton":
-                    return CommonFunction.Security(CheckObjectCode);
+                    return CommonFunction.Security(CheckRightCode);
                 case "AbandonCheckButton":
-                    return CommonFunction.Security(CheckObjectCode);
+                    return CommonFunction.Security(CheckRightCode);
             }
             return true;
         }
